@@ -1,0 +1,14 @@
+namespace DownloadManager {
+    /// <summary>
+    /// L'état actuel du téléchargement
+    /// </summary>
+    public enum Etat {
+        ApplicationDemarree,
+        TelechargementCommence,
+        TelechargementSuspendu,
+        TelechargementArrete,
+        TelechargementTermine,
+        DecompressionTerminee,
+        InstallationTerminee
+    }
+}
