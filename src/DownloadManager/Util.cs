@@ -11,7 +11,7 @@ namespace DownloadManager
 		/// AjouterTraduction has an English entry, so the fallback only misses for keys that were
 		/// never added.
 		/// </summary>
-		public static readonly Langue LANGUE_PAR_DEFAUT = Langue.Langue_Anglais;
+		public static readonly Langue LANGUE_PAR_DEFAUT = Langue.English;
 
 		/// <summary>
 		/// Shared by the whole program with no locking. Readers and writers must agree on which
@@ -29,7 +29,7 @@ namespace DownloadManager
 		/// Read on every Traduction call, so changing it takes effect on the next lookup without
 		/// rebuilding the table.
 		/// </summary>
-		public static Langue LangueSelectionnee = Langue.Langue_Anglais;
+		public static Langue LangueSelectionnee = Langue.English;
 
 		/// <summary>
 		/// Returns the text stored under key + "-" + the numeric value of the selected language.
@@ -84,16 +84,16 @@ namespace DownloadManager
 			// calling AjouterTraduction twice with the same key fails while the table is being
 			// built. That leaves a partly filled table that the emptiness check in Traduction will
 			// not rebuild.
-			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Langue_Anglais).ToString(), a_anglais);
-			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Langue_Francais).ToString(), a_francais);
-			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Langue_Espagnol).ToString(), a_espagnol);
-			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Langue_Allemand).ToString(), a_allemand);
-			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Langue_Chinois).ToString(), a_chinois);
-			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Langue_Portugais).ToString(), a_portugais);
-			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Langue_Italien).ToString(), a_italien);
-			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Langue_Coreen).ToString(), a_coreen);
-			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Langue_Japonais).ToString(), a_japonais);
-			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Langue_Russe).ToString(), a_russe);
+			m_textesLangue.Add(a_cle + "-" + ((int)Langue.English).ToString(), a_anglais);
+			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Francais).ToString(), a_francais);
+			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Espagnol).ToString(), a_espagnol);
+			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Deutsch).ToString(), a_allemand);
+			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Chinois).ToString(), a_chinois);
+			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Portuguais).ToString(), a_portugais);
+			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Italiano).ToString(), a_italien);
+			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Coreen).ToString(), a_coreen);
+			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Japonais).ToString(), a_japonais);
+			m_textesLangue.Add(a_cle + "-" + ((int)Langue.Russe).ToString(), a_russe);
 		}
 
 		/// <summary>

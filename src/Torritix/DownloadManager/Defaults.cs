@@ -1,9 +1,7 @@
 using System;
 using Utilities.PDK;
 using TorritixSecurityManager;
-using Interfaces.Applications.Objects;
 
-using Torritix.ClientSystemUpdate.Logging;
 
 namespace Torritix.DownloadManager
 {
