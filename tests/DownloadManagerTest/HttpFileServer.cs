@@ -27,9 +27,11 @@ namespace DownloadManagerTest
 
         public int Port { get; }
         public string BaseUrl => "http://127.0.0.1:" + Port + "/";
-        /// <summary>Requests wait on this gate when it is set.</summary>
+        /// <summary>When set, each answer waits on it after its first StallAfter bytes.</summary>
         public ManualResetEvent Gate { get; set; }
+        public int StallAfter { get; set; }
         public string LastRange { get; private set; }
+        public System.Collections.Concurrent.ConcurrentQueue<string> Requests { get; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
 
         public string Add(string path, byte[] content)
         {
@@ -51,8 +53,8 @@ namespace DownloadManagerTest
         {
             try
             {
-                Gate?.WaitOne();
                 var response = context.Response;
+                Requests.Enqueue(context.Request.RawUrl);
                 if (!m_files.TryGetValue(context.Request.Url.AbsolutePath.TrimStart('/'), out byte[] content))
                 {
                     response.StatusCode = 404;
@@ -72,8 +74,11 @@ namespace DownloadManagerTest
                     content = SubArray(content, start, end - start + 1);
                 }
                 response.ContentLength64 = content.Length;
-                if (context.Request.HttpMethod != "HEAD")
-                    response.OutputStream.Write(content, 0, content.Length);
+                int first = Math.Min(StallAfter, content.Length);
+                response.OutputStream.Write(content, 0, first);
+                response.OutputStream.Flush();
+                Gate?.WaitOne();
+                response.OutputStream.Write(content, first, content.Length - first);
                 response.Close();
             }
             catch (Exception) { }

@@ -19,7 +19,6 @@ using DownloadManager.UI.Core.Services;
 using DownloadManager.UI.Core.Constant;
 using System.Reflection;
 using System.CodeDom.Compiler;
-using static DownloadManager.UI.Core.Config.Configuration.PartnerConfig;
 
 namespace DownloadManager.UI
 {

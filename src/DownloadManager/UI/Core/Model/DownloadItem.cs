@@ -24,15 +24,16 @@ namespace DownloadManager.UI.Core.Model
 
 	using DownloadManager.UI.Commands;
 	using DownloadManager.UI.Core.Helpers;
+	using DownloadManager.UI.Core.Model.DownloadItems;
 
 	#endregion
 
-	public class DownloadItem : System.ComponentModel.INotifyPropertyChanged
+	public class DownloadItem : System.ComponentModel.INotifyPropertyChanged, IDownloadItem
 	{
 		#region Fields
 
 		// Create a logger for use in this class
-		private static readonly ILog log = LogManager.GetLogger(typeof(DownloadItem));
+		protected static readonly ILog log = LogManager.GetLogger(typeof(DownloadItem));
 
 		/// <summary>
 		/// Held by the monitoring loop for its whole run, so only one loop per item can be in the
@@ -85,6 +86,18 @@ namespace DownloadManager.UI.Core.Model
 			this.Status = DownloadStatus.Awaiting;
 		}
 
+		/// <summary>
+		/// Takes another item's values.
+		/// </summary>
+		public DownloadItem(IDownloadItem item)
+		{
+			this.Url = item.Url;
+			this.FilePath = item.FilePath;
+			this.Status = item.Status;
+			this.Speed = item.Speed;
+			this.IsSelected = item.IsSelected;
+		}
+
 		public DownloadItem(string url, string filePath, IDownload download)
 		{
 			this.Url = url;
@@ -131,7 +144,7 @@ namespace DownloadManager.UI.Core.Model
 		/// The current download completed.
 		/// </summary>
 		[JsonIgnore]
-		public EventHandler CurrentDownloadCompleted;
+		public EventHandler CurrentDownloadCompleted { get; set; }
 
 		/// <summary>
 		/// Indien er een verandering is aan een van de eigenschappen
@@ -441,7 +454,7 @@ namespace DownloadManager.UI.Core.Model
 		/// <returns>
 		/// The System.Boolean.
 		/// </returns>
-		public bool Equals(DownloadItem item)
+		public bool Equals(IDownloadItem item)
 		{
 			// Only item with the same URL and file path are the same files
 			return this.Url == item.Url && this.FilePath == item.FilePath;
@@ -450,7 +463,7 @@ namespace DownloadManager.UI.Core.Model
 		/// <summary>
 		/// Hervat de download
 		/// </summary>
-		public void Resume(IDownload download)
+		public virtual void Resume(IDownload download)
 		{
 			// Update user interface frequently
 			this._isMonitoring = true;
@@ -489,7 +502,7 @@ namespace DownloadManager.UI.Core.Model
 		/// <summary>
 		/// Pauzeert de download
 		/// </summary>
-		internal void Pause()
+		public virtual void Pause()
 		{
 			// Detach the download monitors
 			this.DettachDownload();
@@ -510,7 +523,7 @@ namespace DownloadManager.UI.Core.Model
 		/// <summary>
 		/// Stopt een downloads
 		/// </summary>
-		internal void Stop()
+		public virtual void Stop()
 		{
 			// Detach the download monitors
 			this.DettachDownload();
