@@ -3,7 +3,7 @@ namespace DownloadManager.UI.DCAssistantService {
     /// <summary>
     /// The assistant service that runs tasks for the companion with administrator rights.
     /// </summary>
-    [System.ServiceModel.ServiceContractAttribute(ConfigurationName="DCAssistantService.IDCAssistantService")]
+    [System.ServiceModel.ServiceContractAttribute(ConfigurationName="DownloadManager.UI.DCAssistantService.IDCAssistantService, DownloadManager")]
     public interface IDCAssistantService {
         
         [System.ServiceModel.OperationContractAttribute()]

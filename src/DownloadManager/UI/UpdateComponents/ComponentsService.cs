@@ -3,7 +3,7 @@ namespace DownloadManager.UI.UpdateComponents {
     /// <summary>
     /// The update server's SOAP contract.
     /// </summary>
-    [System.ServiceModel.ServiceContractAttribute(Namespace="http://tempuri.org/", ConfigurationName="UpdateComponents.ComponentsServiceSoap")]
+    [System.ServiceModel.ServiceContractAttribute(Namespace="http://tempuri.org/", ConfigurationName="DownloadManager.UI.UpdateComponents.ComponentsServiceSoap, DownloadManager")]
     public interface ComponentsServiceSoap {
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/GetComponentsInfoByProduct", ReplyAction="*")]
