@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using DownloadManager;
@@ -111,23 +114,28 @@ namespace DownloadManagerTest
         [Fact]
         public void Cancel_DropsTheQueuedDownloads()
         {
-            using (var server = new HttpFileServer())
-            {
-                string folder = TempFolder.Create();
-                var gate = new ManualResetEvent(false);
-                server.Gate = gate;
-                var downloader = Create(Protocol.HTTP);
-                downloader.MaxConnections = 1;
-                var policy = new ProtocolPolicy(Protocol.HTTP, 1) { Delay = 0 };
-                downloader.DownloadFileAsync(server.Add("first.txt", new byte[10]), folder, policy, null);
-                downloader.DownloadFileAsync(server.Add("second.txt", new byte[10]), folder, policy, null);
+            string folder = TempFolder.Create();
+            string[] sources = new[] { "first.txt", "second.txt", "third.txt" }.Select(name => Path.Combine(folder, name)).ToArray();
+            Array.ForEach(sources, source => File.WriteAllText(source, "queued"));
+            string destination = Path.Combine(folder, "out");
+            var downloader = Create(Protocol.SMB);
+            var completed = new ConcurrentQueue<string>();
+            var done = new ManualResetEvent(false);
+            downloader.FileDownloadCompleted += token => { completed.Enqueue(Path.GetFileName(token.SourcePath)); done.Set(); };
+            var policy = new ProtocolPolicy(Protocol.SMB, 1) { Delay = 0 };
 
-                downloader.Cancel();
-                gate.Set();
-                Thread.Sleep(1500);
+            // With no connection free, the first two requests wait in the queue.
+            downloader.MaxConnections = 0;
+            downloader.DownloadFileAsync(sources[0], destination, policy, null);
+            downloader.DownloadFileAsync(sources[1], destination, policy, null);
+            downloader.Cancel();
+            downloader.MaxConnections = 1;
+            downloader.DownloadFileAsync(sources[2], destination, policy, null);
 
-                Assert.False(File.Exists(Path.Combine(folder, "second.txt")));
-            }
+            Assert.True(done.WaitOne(10000));
+            Thread.Sleep(200);
+            Assert.Equal(new[] { "third.txt" }, completed.ToArray());
+            Assert.False(File.Exists(Path.Combine(destination, "first.txt")));
         }
     }
 }

@@ -33,6 +33,8 @@ namespace DownloadManager.UI
         public MainWindow()
         {
             InitializeComponent();
+            ViewModel = new MainWindowViewModel();
+            App.UpdaterInstance.CheckForUpdatesUpdateAvailable += (sender, e) => Dispatcher.Invoke(() => App.UpdaterInstance.DoUpdate(true));
 
             this.Loaded += MainWin_Loaded;
             ViewSettings.ExitButtonClicked += ViewSettings_ExitButtonClicked;

@@ -436,6 +436,7 @@ namespace DownloadManager.UI.ViewModels
           try
           {
             EventService.Instance.DownloadCompleteEvent(Settings.Default.DownloadCount, Settings.Default.PartnerName, "default", url);
+            SendPostbackOnFirstDownload();
 
             if (LaunchDownloadOnComplete)
             {
