@@ -43,6 +43,30 @@ namespace DownloadManagerTest
         }
 
         [Fact]
+        public void RecoverDownloadService_ReadsAMalformedFileAsAnEmptyList()
+        {
+            Directory.CreateDirectory(AppConstant.RoamingAppDataFolder);
+            File.WriteAllText(AppConstant.DownloadItemFilePath, "[{\"$type\":\"System.String, mscorlib\",\"Url\":\"x\"}]");
+
+            Assert.Empty(RecoverDownloadService.RecoverData);
+        }
+
+        [Fact]
+        public void DeterminePartner_FallsBackToTheDefaultTheme()
+        {
+            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Themes", "acme");
+            Settings.Default.PartnerName = "acme";
+            string missing = PartnerHelper.determinePartner();
+            Directory.CreateDirectory(shipped);
+            string found = PartnerHelper.determinePartner();
+            Directory.Delete(shipped);
+            Settings.Default.PartnerName = string.Empty;
+
+            Assert.Equal("default", missing);
+            Assert.Equal("acme", found);
+        }
+
+        [Fact]
         public void FirstRunEvent_SendsItsEventAndSavesTheHeartbeat()
         {
             Settings.Default.AppHeartbeat = TimeSpan.Zero;

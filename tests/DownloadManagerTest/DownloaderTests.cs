@@ -90,6 +90,37 @@ namespace DownloadManagerTest
             Assert.False(File.Exists(Path.Combine(destination, "tool")));
         }
 
+        private class Refusing : TorritixSecurityManager.ISecurity
+        {
+            public bool Verify(string file) => false;
+        }
+
+        [Fact]
+        public void DownloadFile_StopsAtOnceWhenTheSignatureIsRefused()
+        {
+            string folder = TempFolder.Create();
+            string source = Path.Combine(folder, "tool.txt");
+            File.WriteAllText(source, "payload");
+            var policy = new ProtocolPolicy(new[] { Protocol.SMB, Protocol.SMB }, 3) { Delay = 0 };
+
+            Token token = new Downloader(policy, new Refusing()).DownloadFile(source, Path.Combine(folder, "out"));
+
+            Assert.Equal(Result.FatalError, token.Result);
+            Assert.False(File.Exists(Path.Combine(folder, "out", "tool.txt")));
+        }
+
+        [Fact]
+        public void DownloadFile_RetriesAnHttpErrorUpToTheRetryCount()
+        {
+            using (var server = new HttpFileServer())
+            {
+                Token token = Create(Protocol.HTTP, 2).DownloadFile(server.BaseUrl + "gone.txt", TempFolder.Create());
+
+                Assert.Equal(Result.Error, token.Result);
+                Assert.Equal(2, server.Requests.Count);
+            }
+        }
+
         [Fact]
         public void DownloadFileAsync_RaisesCompletionWithTheFileInPlace()
         {
