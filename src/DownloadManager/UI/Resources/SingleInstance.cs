@@ -42,7 +42,6 @@ namespace DownloadManager.UI.Resources
         {
             string applicationIdentifier = uniqueName + Environment.UserName;
             singleInstanceMutex = new Mutex(true, applicationIdentifier, out bool firstInstance);
-            IList<string> commandLineArgs = Environment.GetCommandLineArgs();
             if (firstInstance)
             {
                 channel = new IpcServerChannel(applicationIdentifier);
@@ -55,7 +54,7 @@ namespace DownloadManager.UI.Resources
                 ChannelServices.RegisterChannel(clientChannel, true);
                 var firstInstanceService = (IpcRemoteService)RemotingServices.Connect(
                     typeof(IpcRemoteService), "ipc://" + applicationIdentifier + "/" + ServiceName);
-                firstInstanceService.InvokeFirstInstance(commandLineArgs);
+                firstInstanceService.InvokeFirstInstance(Environment.GetCommandLineArgs());
             }
 
             return firstInstance;

@@ -10,11 +10,9 @@ namespace DownloadManager.UI.WcfLocalhostService
     /// </summary>
     public class MessageInspector : IDispatchMessageInspector
     {
-        private readonly ServiceEndpoint endpoint;
-
+        /// <summary>The same header suits every endpoint, so the endpoint is not kept.</summary>
         public MessageInspector(ServiceEndpoint endpoint)
         {
-            this.endpoint = endpoint;
         }
 
         public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
