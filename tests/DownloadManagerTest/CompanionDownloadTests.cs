@@ -34,22 +34,29 @@ namespace DownloadManagerTest
         public void PerformDownload_FillsTheItemToCompletion(bool accelerator)
         {
             Settings.Default.DownloadAccelerator = accelerator;
-            Settings.Default.Cores = 3;
+            Settings.Default.Cores = 4;
             using (var server = new HttpFileServer { Gate = new ManualResetEvent(false), StallAfter = 1000 })
             {
                 byte[] content = Content(300000);
                 string url = server.Add("movie.mp3", content);
                 string path = Path.Combine(TempFolder.Create(), "movie.mp3");
-                var completed = new ManualResetEvent(false);
+                var completed = new CountdownEvent(2);
 
                 var item = new ResumableDownloadItem(url, path, DownloaderService.PerformDownload(url, path));
-                item.CurrentDownloadCompleted += (sender, args) => completed.Set();
-                WaitFor(() => item.Status == DownloadStatus.Running);
+                item.CurrentDownloadCompleted += (sender, args) => completed.Signal();
+                WaitFor(() => item.Status == DownloadStatus.Running && server.Requests.Count == (accelerator ? 5 : 2));
+
+                // A second file from the same host is accepted and runs while the first one's parts are held.
+                string secondUrl = server.Add("second.zip", content);
+                string secondPath = Path.Combine(TempFolder.Create(), "second.zip");
+                var second = new ResumableDownloadItem(secondUrl, secondPath, DownloaderService.PerformDownload(secondUrl, secondPath));
+                second.CurrentDownloadCompleted += (sender, args) => completed.Signal();
                 server.Gate.Set();
 
-                Assert.True(completed.WaitOne(20000));
+                Assert.True(completed.Wait(20000));
                 Assert.Equal(DownloadStatus.Completed, item.Status);
                 Assert.Equal(content, File.ReadAllBytes(path));
+                Assert.Equal(content, File.ReadAllBytes(secondPath));
                 Assert.False(File.Exists(path + ".part1"));
             }
 

@@ -99,6 +99,9 @@ namespace Toqe.Downloader.Business.Download
         {
             var request = (HttpWebRequest)WebRequest.Create(this.url);
             request.AllowAutoRedirect = true;
+
+            // Every part of every download to one host runs at once, past the default two connections.
+            request.ServicePoint.ConnectionLimit = int.MaxValue;
             return request;
         }
 
