@@ -93,9 +93,9 @@ namespace DownloadManager
             HttpWebRequest req = (HttpWebRequest)
                 WebRequest.Create(strRemoteFilePath);
             HttpWebResponse res = (HttpWebResponse)req.GetResponse();
-            res.Close();
             // ContentLength is -1 when the server sends no length.
             lFileSize = res.ContentLength;
+            res.Close();
 
             return lFileSize;
         }
@@ -163,6 +163,7 @@ namespace DownloadManager
             {
                 string strLog = string.Format("Transfer Error - {0}: {1}", strSourceFile, exp.Message);
                 Utilities.Logger.WriteLine(strLog);
+                streamSource.Close();
                 return false;
             }
         }
@@ -247,6 +248,7 @@ namespace DownloadManager
                         // This running total is shared by every file this instance copies, and it
                         // feeds Downloader.TotalBytesDownloaded.
                         totalBytesDownloaded += bytesRead;
+                        lBytrsDownloaded += bytesRead;
                     }
                 }
                 while (bytesRead > 0);
@@ -258,7 +260,6 @@ namespace DownloadManager
             {
                 // Both streams are always closed here, including when the copy is cancelled or
                 // fails.
-                lBytrsDownloaded += totalBytesWritten;
                 token.BytesDownloaded = lBytrsDownloaded;
                 if (readStream != null)
                     readStream.Close();

@@ -118,11 +118,16 @@ namespace DownloadManager
                         token = this.m_queueTokens.Dequeue();
                     }
                     else
-                        break;
+                    {
+                        // The slot is freed before the queue is unlocked, so a token queued after
+                        // this check finds the count lowered and starts a new worker.
+                        lock (this.m_threadCount)
+                            m_threadCount.Count--;
+                        return;
+                    }
                 }
                 this.DownloadFileAsyncHelper(token);
             }
-            Interlocked.Decrement(ref m_threadCount.Count);
         }
 
         /// <summary>
@@ -148,7 +153,7 @@ namespace DownloadManager
             {
                 strOnlyFileName = System.IO.Path.GetFileName(token.SourcePath);
                 //if the destination file name is same as that of source file, replace the file name
-                if (token.DestinationPath.EndsWith(strOnlyFileName))
+                if (System.IO.Path.GetFileName(token.DestinationPath) == strOnlyFileName)
                 {
                     bReplaceDestination = true;
                 }
@@ -178,6 +183,9 @@ namespace DownloadManager
             catch (Exception exp)
             {
                 Utilities.Logger.WriteLine(exp.Message);
+                token.Result = Result.Failure;
+                token.Message = exp.Message;
+                return token;
             }
 
             DownloadBase download = null;
@@ -342,9 +350,10 @@ namespace DownloadManager
                 {
                     token.Result = Result.Started;
                     // Events are raised with BeginInvoke, so handlers run on thread pool threads
-                    // and do not block the transfer. Because a multicast delegate cannot be called
-                    // this way, a handler list with more than one subscriber throws here.
-                    DownloadStateChangedEvent.BeginInvoke(token, null, null);
+                    // and do not block the transfer. A multicast delegate cannot be called this
+                    // way, so each subscriber is invoked on its own.
+                    foreach (DownloadStateChangedDelegate handler in DownloadStateChangedEvent.GetInvocationList())
+                        handler.BeginInvoke(token, null, null);
                 }
                 //repeatedly with a delay of Delay Seconds  
                 for (int i = 1; i <= policy.RetryCount; i++)
@@ -388,7 +397,8 @@ namespace DownloadManager
                     Utilities.Logger.WriteLine("[Downloader - File Cancelled - " + token.SourcePath + " ]");
                     if (DownloadStateChangedEvent != null)
                     {
-                        DownloadStateChangedEvent.BeginInvoke(token, null, null);
+                        foreach (DownloadStateChangedDelegate handler in DownloadStateChangedEvent.GetInvocationList())
+                            handler.BeginInvoke(token, null, null);
                     }
                 }
                 else
@@ -408,7 +418,8 @@ namespace DownloadManager
                     // DownloadFile Completed. So fire the DownloadFileCompleted event.
                     if (FileDownloadCompleted != null)
                     {
-                        FileDownloadCompleted.BeginInvoke(token, null, null);
+                        foreach (DownloadFileCompletedDelegate handler in FileDownloadCompleted.GetInvocationList())
+                            handler.BeginInvoke(token, null, null);
                     }
                 }
             }
@@ -496,6 +507,11 @@ namespace DownloadManager
             // A path that fails the relative path check returns null and queues nothing.
             if (Utilities.FileIOOperations.ContainsInvalidRelativePath(strSourceFile) || Utilities.FileIOOperations.ContainsInvalidRelativePath(strDestinationFile))
                 return null;
+            // Empty paths are refused here, on the caller's thread, and not on a worker.
+            if (String.IsNullOrEmpty(strSourceFile)) 
+                throw new ArgumentNullException("Source Path");
+            if (String.IsNullOrEmpty(strDestinationFile)) 
+                throw new ArgumentNullException("Destination Path");
             Token token = null;
             ProtocolPolicy policy = null;
             // A null policy falls back to a new default policy with every protocol, and not to the
@@ -519,14 +535,14 @@ namespace DownloadManager
         /// </summary>
         public void Cancel()
         {
-            // The queue lock is taken before the download lock, so no worker can dequeue while
-            // threads are being aborted.
+            // The queue lock is held while threads are aborted, so no worker can dequeue; the
+            // download lock is not, since a worker's finally block needs it before it can abort.
             m_bCancel = true;
             lock (this.m_queueTokens)
             {
+                this.KillAllDownloadThreads();
                 lock (this.m_hashDownloads)
                 {
-                    this.KillAllDownloadThreads();
                     this.m_hashDownloads.Clear();
                 }
                 this.m_queueTokens.Clear();
@@ -586,14 +602,13 @@ namespace DownloadManager
         {
             get
             {
-                // The sum covers the downloads still running; the completed total is added outside
-                // the lock.
-                this.totalBytesDownloaded = 0;
+                // The sum covers the downloads still running; the completed total is added under
+                // the same lock.
                 lock (m_hashDownloads)
                 {
                     this.totalBytesDownloaded = m_hashDownloads.Values.Sum(down => down.TotalBytesDownloaded);
+                    return totalBytesDownloaded + totalFileBytesDownloaded;
                 }
-                return totalBytesDownloaded + totalFileBytesDownloaded;
             }
         }
         private long totalBytesDownloaded;

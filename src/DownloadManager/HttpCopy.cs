@@ -44,7 +44,7 @@ namespace DownloadManager
 
         protected override string GetFormattedUrl(string strSourceFile)
         {
-            if (!strSourceFile.StartsWith("http://", StringComparison.CurrentCultureIgnoreCase))
+            if (!strSourceFile.StartsWith("http://", StringComparison.CurrentCultureIgnoreCase) && !strSourceFile.StartsWith("https://", StringComparison.CurrentCultureIgnoreCase))
             {
                 strSourceFile = "http://" + strSourceFile;
             }

@@ -61,12 +61,21 @@ namespace Transfer
             Request.Timeout = 300000;
             Request.ServerCertificateValidationCallback = (Request.ServerCertificateValidationCallback) + ((sender, certificate, chain, sslPolicyErrors) => CertificateUtility.ValidateCertificate(certificate, sslPolicyErrors, ApplicationConstants.SAP));
             Response = (HttpWebResponse)Request.GetResponse();
-            _fileStream = new FileStream(outputfile, FileMode.Create);
+            try
+            {
+                _fileStream = new FileStream(outputfile, FileMode.Create);
+            }
+            catch
+            {
+                Response.Close();
+                throw;
+            }
         }
 
 
         internal void DownloadSegment(Segment currentSegment)
         {
+            HttpWebResponse response = null;
             try
             {
                 if (currentSegment.Retry > 2)
@@ -78,13 +87,15 @@ namespace Transfer
                 new_Request.AddRange(currentSegment.StartPosition, currentSegment.EndPosition);
                 new_Request.ServerCertificateValidationCallback = (new_Request.ServerCertificateValidationCallback) + ((sender, certificate, chain, sslPolicyErrors) => CertificateUtility.ValidateCertificate(certificate, sslPolicyErrors, ApplicationConstants.SAP));
 
-                HttpWebResponse response = (HttpWebResponse)new_Request.GetResponse();
+                response = (HttpWebResponse)new_Request.GetResponse();
                 currentSegment.SegmentStream = response.GetResponseStream();
                 Stream(currentSegment);
-                currentSegment.State = WebExceptionStatus.Success; response.Close();
+                currentSegment.State = IsStopped ? WebExceptionStatus.RequestCanceled : WebExceptionStatus.Success; response.Close();
             }
             catch (WebException webex)
             {
+                if (response != null)
+                    response.Close();
                 Log.Error(string.Format("Web Exception while executing ClientDownloader:Download().Error Code:{0}. Details:{1}", webex.Status.ToString(), webex.Message));
                 currentSegment.State = webex.Status;
                 if (webex.Status == WebExceptionStatus.Timeout)
@@ -98,6 +109,8 @@ namespace Transfer
             }
             catch (Exception ex)
             {
+                if (response != null)
+                    response.Close();
                 currentSegment.State = WebExceptionStatus.UnknownError;
                 Log.Error(string.Format("Error occured while executing ClientDownloader:Download(). Details:{0}", ex.Message));
 
@@ -107,6 +120,8 @@ namespace Transfer
         {
             Byte[] buffer = new Byte[1024 * 100];
             Int32 length = 0;
+            // Each segment, and each retry of it, is written from its own offset in the file.
+            _fileStream.Position = currentSegment.StartPosition;
 
             while ((length = currentSegment.SegmentStream.Read(buffer, 0, buffer.Length)) > 0)
             {

@@ -129,13 +129,15 @@ namespace DownloadManagerTest
             File.WriteAllText(source, "async content");
             var downloader = Create(Protocol.SMB);
             Token completed = null;
-            var done = new ManualResetEvent(false);
-            downloader.FileDownloadCompleted += token => { completed = token; done.Set(); };
+            var done = new CountdownEvent(2);
+            downloader.FileDownloadCompleted += token => { completed = token; done.Signal(); };
+            downloader.FileDownloadCompleted += token => done.Signal();
 
+            Assert.Throws<ArgumentNullException>(() => downloader.DownloadFileAsync(source, ""));
             Token queued = downloader.DownloadFileAsync(source, Path.Combine(folder, "out"), new ProtocolPolicy(Protocol.SMB, 1) { Delay = 0 }, "state");
 
             Assert.Equal(Result.Queued, queued.Result);
-            Assert.True(done.WaitOne(10000));
+            Assert.True(done.Wait(10000));
             Assert.Equal(Result.Success, completed.Result);
             Assert.Equal("state", completed.UserToken);
             Assert.Equal("async content", File.ReadAllText(Path.Combine(folder, "out", "async.txt")));

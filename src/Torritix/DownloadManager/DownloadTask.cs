@@ -345,7 +345,7 @@ namespace Torritix.DownloadManager
 
                 //take Source path and extract file name from it 
                 fileName = Path.GetFileName(token.SourcePath);
-                if (token.DestinationPath.EndsWith(fileName))
+                if (Path.GetFileName(token.DestinationPath) == fileName)
                 {
                     destinationPresent = true;
                 }
@@ -723,7 +723,7 @@ namespace Torritix.DownloadManager
                             enumResponse = (FtpWebResponse)(Request.GetResponse());
                             var requestFileName = Path.GetFileName(Request.RequestUri.AbsolutePath);
                             var responseFileName = Path.GetFileName(enumResponse.ResponseUri.AbsolutePath);
-                            if (string.Compare(requestFileName, responseFileName) > 0)
+                            if (string.Compare(requestFileName, responseFileName) != 0)
                             {
                                 throw new FileNotFoundException("The response recieved does not match the requested uri");
                             }
@@ -754,9 +754,9 @@ namespace Torritix.DownloadManager
                             enumResponse = (HttpWebResponse)(enumRequest.GetResponse());
                             var requestFileName = Path.GetFileName(enumRequest.RequestUri.AbsolutePath);
                             var responseFileName = Path.GetFileName(enumResponse.ResponseUri.AbsolutePath);
-                            if (string.Compare(requestFileName, responseFileName) > 0)
+                            if (string.Compare(requestFileName, responseFileName) != 0)
                             {
-                                var ex = new FileNotFoundException("The response recieved does not match the requested uri");
+                                throw new FileNotFoundException("The response recieved does not match the requested uri");
                             }
 
                             result = enumResponse.GetResponseStream();
@@ -867,13 +867,13 @@ namespace Torritix.DownloadManager
                         {
                             var requestFileName = Path.GetFileName(sizeRequest.RequestUri.AbsolutePath);
                             var responseFileName = Path.GetFileName(sizeResponse.ResponseUri.AbsolutePath);
-                            if (string.Compare(requestFileName, responseFileName) > 0)
+                            if (string.Compare(requestFileName, responseFileName) != 0)
                             {
                                 throw new FileNotFoundException("The response recieved does not match the requested uri");
                             }
 
-                            sizeResponse.Close();
                             result = sizeResponse.ContentLength;
+                            sizeResponse.Close();
                         }
                         catch
                         {

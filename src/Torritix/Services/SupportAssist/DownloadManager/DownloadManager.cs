@@ -76,7 +76,7 @@ namespace Torritix.Services.SupportAssist.DownloadManager
                     {
                         
                         status = currentSegment.State;
-                        return WebExceptionStatus.UnknownError;
+                        return status;
                     }
                     if(OnProgress!=null)
                     OnProgress((int)Math.Ceiling(Count * percentageCalculator), objClientHttpDownloader.ContentLength,outputFile);
@@ -123,13 +123,15 @@ namespace Torritix.Services.SupportAssist.DownloadManager
         public void StopDownload()
         {
             IsStopRequested = true;
-            objClientHttpDownloader.IsStopped = true;
+            if (objClientHttpDownloader != null)
+                objClientHttpDownloader.IsStopped = true;
         }
 
         public void RetryDownload()
         {
                 IsStopRequested = false;
-                objClientHttpDownloader.IsStopped = false;
+                if (objClientHttpDownloader != null)
+                    objClientHttpDownloader.IsStopped = false;
         }
 
         private void Calculate()
@@ -141,7 +143,7 @@ namespace Torritix.Services.SupportAssist.DownloadManager
             Int32 reminder = objClientHttpDownloader.ContentLength % BreakLength;
 
             startPosition = 0;
-            endPosition = BreakLength;
+            endPosition = BreakLength - 1;
             lSegmentsInfo = new List<Segment>();
             if (!objClientHttpDownloader.SupportsRanges)
             {
@@ -164,7 +166,7 @@ namespace Torritix.Services.SupportAssist.DownloadManager
 
                 Segment objSegmentInfo = new Segment();
                 objSegmentInfo.StartPosition = startPosition;
-                objSegmentInfo.EndPosition = startPosition + reminder;
+                objSegmentInfo.EndPosition = startPosition + reminder - 1;
                 lSegmentsInfo.Add(objSegmentInfo);
             }
 
@@ -173,12 +175,8 @@ namespace Torritix.Services.SupportAssist.DownloadManager
 
         private static void ServicePointManagerValidationFunction()
         {
-            //return true in any case
-            ServicePointManager.ServerCertificateValidationCallback = ServicePointManager.ServerCertificateValidationCallback +
-                                                                     ((se, cert, chain, sslerror) =>
-                                                                     {
-                                                                         return true;
-                                                                     });
+            // The same check as each segment request, set once rather than added on every call
+            ServicePointManager.ServerCertificateValidationCallback = (se, cert, chain, sslerror) => CertificateUtility.ValidateCertificate(cert, sslerror, ApplicationConstants.SAP);
         }
         private Int32 PartBreaker(Int32 contentLength)
         {
