@@ -509,6 +509,7 @@ namespace DownloadManager
                             }
                             else if (destinationPath.StartsWith(args[1], StringComparison.Ordinal))
                             {
+                                Directory.CreateDirectory(Path.GetDirectoryName(destinationPath));
                                 entry.ExtractToFile(destinationPath, true);
                             }
 
@@ -734,6 +735,7 @@ namespace DownloadManager
         {
             if (!this.m_intallerApresTelechargement 
                 && !this.m_backgroundWorker.ErreurTelechargement 
+                && !m_enCoursDeDezip
                 && Util.EtatCourant >= Etat.TelechargementTermine)
             {
                 string installer = Path.Combine(this.m_backgroundWorker.DebutPathDossierDecompresse, this.m_backgroundWorker.FinPathDeExecutable);
@@ -916,7 +918,15 @@ namespace DownloadManager
             this.progressBar.Visibility = System.Windows.Visibility.Visible;
             this.cancelButton.Visibility = System.Windows.Visibility.Visible;
             this.labelDescription.Visibility = System.Windows.Visibility.Visible;
-            this.InstallCheck.Visibility = System.Windows.Visibility.Visible;
+            if (int.TryParse(Configurations.AfficherCheckBox, out int afficherCheckbox) && afficherCheckbox == 0)
+            {
+                this.InstallCheck.Visibility = System.Windows.Visibility.Collapsed;
+                this.InstallCheck.IsChecked = false;
+            }
+            else
+            {
+                this.InstallCheck.Visibility = System.Windows.Visibility.Visible;
+            }
             this.cancelButton.IsEnabled = true;
             this.cancelButton.ToolTip = Util.Traduction("Arreter");
             this.CancelButtonIcon.Visibility = System.Windows.Visibility.Visible;

@@ -120,15 +120,13 @@ namespace DownloadManager
 							  "Такой файл уже существует. Он загружен не полностью. Продолжить загрузку этого файла?"
 							  );
 
-			// The Portuguese text here is shorter than the others and does not ask about choosing
-			// a folder. Callers showing it in a yes/no prompt get a statement in that language.
 			AjouterTraduction("PasAssezEspace",
 							  "There isn't enough disk space available. Do you wish to select a new folder?",
 							  "Il n’y a pas suffisamment d’espace libre sur le disque. Voulez-vous choisir un nouvel emplacement ?",
 							  "No hay suficiente espacio en disco. ¿Desea seleccionar un nuevo directorio?",
 							  "Es ist nicht genügend Speicherplatz auf der Festplatte vorhanden. Soll ein anderer Ordner ausgewählt werden?",
 							  "没有足够空间可用，您希望选择一个新文件夹吗？",
-							   "Não há espaço suficiente",
+							   "Não há espaço suficiente em disco. Deseja selecionar uma nova pasta?",
 							   "Lo spazio su disco disponibile non è sufficiente. Selezionare un altro percorso?",
 							   "충분한 디스크 공간이 없습니다. 새 폴더를 선택하시겠습니까?",
 							   "ディスク容量が不足しています。違うフォルダを選択しますか？",
@@ -427,7 +425,7 @@ namespace DownloadManager
 							  "恢复",
 							   "Resumir",
 							   "Riprendere",
-							   "새로고침",
+							   "재개",
 							   "再開",
 							   "Возобновить"
 							   );

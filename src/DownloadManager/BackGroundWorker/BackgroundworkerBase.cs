@@ -143,8 +143,11 @@ namespace DownloadManager.BackGroundWorker {
         /// </summary>
         protected override void OnDoWork(DoWorkEventArgs e) {
             NetworkChange.NetworkAvailabilityChanged += NetworkChange_NetworkAvailabilityChanged;
-
-            backgroundWorker_DoWork(e);
+            try {
+                backgroundWorker_DoWork(e);
+            } finally {
+                NetworkChange.NetworkAvailabilityChanged -= NetworkChange_NetworkAvailabilityChanged;
+            }
         }
 
         /// <summary>
@@ -215,9 +218,13 @@ namespace DownloadManager.BackGroundWorker {
             } catch (UnauthorizedAccessException e) {
                 MessageBox.Show(Util.Traduction("ManquePermission"), Util.Traduction("Attention"), MessageBoxButton.OK);
                 isNetworkDrive = ChoixDuNouvelEmplacement(isNetworkDrive);
+                DebutPathDossierCompresse = NouveauCheminDossier;
+                DebutPathDossierDecompresse = NouveauCheminDossier;
             } catch (IOException e) {
                 MessageBox.Show(Util.Traduction("ManquePermission"), Util.Traduction("Attention"), MessageBoxButton.OK);
                 isNetworkDrive = ChoixDuNouvelEmplacement(isNetworkDrive);
+                DebutPathDossierCompresse = NouveauCheminDossier;
+                DebutPathDossierDecompresse = NouveauCheminDossier;
             }
 
             //Vérifier s'il n'y a pas assez de place sur ce disque.

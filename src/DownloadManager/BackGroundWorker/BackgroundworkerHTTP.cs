@@ -44,6 +44,11 @@ namespace DownloadManager.BackGroundWorker {
 
                     //Commencer le Téléchargement du fichier itérativement tant que la tâche n'est pas terminée.
                     while (!TelechargerFichier(ServeurChoisit, path)) {
+                        if (CancellationPending) {
+                            e.Cancel = true;
+                            return;
+                        }
+
                         if (Util.EtatCourant == Etat.TelechargementSuspendu || Util.EtatCourant == Etat.TelechargementArrete) {
                             while (Util.EtatCourant == Etat.TelechargementSuspendu || Util.EtatCourant == Etat.TelechargementArrete) {
                                 Thread.Sleep(100);
@@ -162,11 +167,19 @@ namespace DownloadManager.BackGroundWorker {
                                     fileStream.Write(tampon, 0, tailleLue);
 
                                     ReportProgress(Convert.ToInt32(fileStream.Length * 100.0 / this.TailleFichierServeur));
+                                } else {
+                                    //Le serveur a fermé la connexion avant la fin : reprendre là où il s'est arrêté.
+                                    isDownloadComplete = false;
+                                    break;
                                 }
                             } while (totalBiteTelecharges < this.TailleFichierServeur);
                         }
                     }
                 }
+            } catch (WebException we) when (we.Status == WebExceptionStatus.ProtocolError) {
+                //Le serveur refuse le fichier : l'erreur est traitée par backgroundWorker_DoWork.
+                request.Abort();
+                throw;
             } catch {
                 ReportProgress(-1);
                 isDownloadComplete = false;
