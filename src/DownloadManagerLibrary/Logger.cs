@@ -73,12 +73,21 @@ namespace DownloadManagerLibrary
             (string message, Exception exception, 
              ICollection<KeyValuePair<string, string>> attributes, PostMessageType postMessageType , PostFinishedCallback callback)
 		{
-			// Only the latest callback is kept; an earlier pending one is replaced. It can be
-			// called twice, once from the timer and once on completion.
-			m_callback = callback;
+			// Each post's callback runs once: on its completion, or at the timer's tick if it is
+			// then the latest post and still running.
+			PostFinishedCallback pending = callback;
+			PostFinishedCallback finish = () =>
+			{
+				PostFinishedCallback once = System.Threading.Interlocked.Exchange(ref pending, null);
+				if(once != null)
+				{
+					once();
+				}
+			};
+			m_callback = finish;
 
-			// Timer runs every 10 seconds and is never stopped here; each tick with no finished
-			// post calls the callback again.
+			// The timer is restarted for each post and ticks once, 10 seconds later.
+			m_timer.Stop();
 			m_timer.Enabled = true;
 			m_backgroundWorker = new BackgroundWorker();
             m_backgroundWorker.WorkerSupportsCancellation = true;
@@ -90,12 +99,14 @@ namespace DownloadManagerLibrary
 			};
 			m_backgroundWorker.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs args) =>
 			{
-				m_postCompleted = true;
-
-				if(m_callback != null)
+				// Only the latest post marks the posts as completed and stops the timer.
+				if(m_callback == finish)
 				{
-					m_callback();
+					m_timer.Stop();
+					m_postCompleted = true;
 				}
+
+				finish();
 			};
 
 			// Reset before starting so the timer treats this post as pending.
@@ -144,6 +155,7 @@ namespace DownloadManagerLibrary
 		{
 			m_timer = new Timer();
 			m_timer.Interval = 10000;
+			m_timer.AutoReset = false;
             m_timer.Elapsed += new ElapsedEventHandler(Timer_Elapsed);
 		}
 		

@@ -60,10 +60,10 @@ namespace DownloadManagerLibrary
         [DllImport("shell32.dll", CharSet = CharSet.Auto)]
         static extern int SHGetKnownFolderPath(ref Guid id, int flags, IntPtr token, out IntPtr path);
         [DllImport("urlmon.dll", CharSet = CharSet.Auto)]
-        private extern static UInt32 FindMimeFromData(UInt32 pBC, [MarshalAs(UnmanagedType.LPStr)] string pwzUrl, 
+        private extern static UInt32 FindMimeFromData(IntPtr pBC, [MarshalAs(UnmanagedType.LPStr)] string pwzUrl, 
         [MarshalAs(UnmanagedType.LPArray)]
         byte[] pBuffer, UInt32 cbSize, [MarshalAs(UnmanagedType.LPStr)] string pwzMimeProposed,
-        UInt32 dwMimeFlags, out UInt32 ppwzMimeOut, UInt32 dwReserverd);
+        UInt32 dwMimeFlags, out IntPtr ppwzMimeOut, UInt32 dwReserverd);
         [DllImport("kernel32.dll")]
         static extern Boolean QueryFullProcessImageName(IntPtr hprocess, Int32 dwFlags, StringBuilder lpExeName, out Int32 size);
         [DllImport("kernel32.dll")]
@@ -116,9 +116,10 @@ namespace DownloadManagerLibrary
             }
 
             // Backslash is escaped first so the backslashes added for quotes and line breaks are
-            // not doubled. A null argument joins as an empty string, giving ''.
+            // not doubled. A null argument joins as an empty string, giving ''; no arguments give
+            // "f()".
             string[] escapedArgs = args.Select(arg => arg == null ? null : arg.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n")).ToArray();
-            string methodWithArgs = String.Format("{0}('{1}')", method, String.Join("','", escapedArgs));
+            string methodWithArgs = String.Format(args.Length == 0 ? "{0}()" : "{0}('{1}')", method, String.Join("','", escapedArgs));
             return document.InvokeScript("eval", new Object[] { methodWithArgs });
         }
 
@@ -364,11 +365,11 @@ namespace DownloadManagerLibrary
 		// and returns the valid executable path.
 		public static string CleanExePath(string path)
 		{
-			// Quotes are stripped, then everything after the first ".exe" is cut: "\"C:\app.exe\"
-			// -x" gives "C:\app.exe". A path with no ".exe" gets ".exe" appended. Split never
-			// returns zero tokens here.
+			// Quotes are stripped, then everything after the first ".exe", in any case, is cut:
+			// "\"C:\app.exe\" -x" gives "C:\app.exe". A path with no ".exe" gets ".exe" appended.
+			// Split never returns zero tokens here.
 			string result = path.Replace("\"", String.Empty); 
-			string[] tokens = result.Split(new string[] { ".exe" }, StringSplitOptions.None);
+			string[] tokens = System.Text.RegularExpressions.Regex.Split(result, @"\.exe", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 			if(tokens.Length == 0)
 			{
 				return string.Empty;
@@ -480,7 +481,7 @@ namespace DownloadManagerLibrary
             }
 
             byte[] buffer = new byte[256];
-            using (FileStream fs = new FileStream(filename, FileMode.Open))
+            using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 if (fs.Length >= 256)
                     fs.Read(buffer, 0, 256);
@@ -490,10 +491,8 @@ namespace DownloadManagerLibrary
 
             try
             {
-                UInt32 mimetype;
-                // The out value is taken as a 32-bit address and converted back to a pointer.
-                FindMimeFromData(0, null, buffer, 256, null, 0, out mimetype, 0);
-                IntPtr mimeTypePtr = new IntPtr(mimetype);
+                // The out value is a pointer of the process's own size.
+                FindMimeFromData(IntPtr.Zero, null, buffer, 256, null, 0, out IntPtr mimeTypePtr, 0);
                 string mime = Marshal.PtrToStringUni(mimeTypePtr);
                 Marshal.FreeCoTaskMem(mimeTypePtr);
 

@@ -97,12 +97,14 @@ namespace DownloadManagerTest
         public void InstallerFilesAndExtensionReplies_AreReadAsJson()
         {
             var partner = (PartnerInfo)InstallService.GetInstallerSettings(typeof(PartnerInfo), AppConstant.PartnerOptionsFile);
-            JObject reply = JObject.Parse(ResponseObject.GetValue("TriggerDownload", "Request Accepted", null, new List<string> { "http://127.0.0.1/x.zip" }));
+            var data = new Dictionary<string, string> { { "folder", @"C:\Downloads" } };
+            JObject reply = JObject.Parse(ResponseObject.GetValue("TriggerDownload", "Request Accepted", data, new List<string> { "http://127.0.0.1/x.zip" }));
 
             Assert.Equal("default", partner.Partner);
             Assert.Equal("TriggerDownload", (string)reply["code"]);
             Assert.Equal("Request Accepted", (string)reply["message"]);
             Assert.Equal("http://127.0.0.1/x.zip", (string)reply["urls"][0]);
+            Assert.Equal(@"C:\Downloads", (string)reply["data"]["folder"]);
         }
 
         [Fact]
@@ -116,7 +118,8 @@ namespace DownloadManagerTest
             bool enabled = Settings.Default.RunOnStartup;
             InstallerService.RunOnStartUp(false, "DownloadManagerTest");
 
-            Assert.EndsWith(@"DownloadManager.exe --minimize", command);
+            Assert.StartsWith("\"", command);
+            Assert.EndsWith("DownloadManager.exe\" --minimize", command);
             Assert.True(enabled);
             Assert.Null(Registry.CurrentUser.OpenSubKey(runKey).GetValue("DownloadManagerTest"));
             Assert.False(Settings.Default.RunOnStartup);

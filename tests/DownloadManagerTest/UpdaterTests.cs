@@ -25,10 +25,10 @@ namespace DownloadManagerTest
             Array.ForEach(this.hosts, h => h.Close());
         }
 
-        private void Serve(string newest)
+        private void Serve(string newest, bool withOld = true)
         {
             File.WriteAllText(this.componentsFile, "{ \"hms\": { \"releaseDateUtc\": \"2026-11-30T00:00:00Z\", \"components\": ["
-                + "{ \"version\": \"3.0.0.0\", \"notes\": \"old\", \"downloadUrl\": \"http://127.0.0.1/old.exe\" },"
+                + (withOld ? "{ \"version\": \"3.0.0.0\", \"notes\": \"old\", \"downloadUrl\": \"http://127.0.0.1/old.exe\" }," : "")
                 + "{ \"version\": \"" + newest + "\", \"notes\": \"new\", \"downloadUrl\": \"http://127.0.0.1/new.exe\" } ] } }");
         }
 
@@ -40,9 +40,12 @@ namespace DownloadManagerTest
             bool newer = updater.CheckIsUpdateAvailable();
             string url = updater.DownloadURL;
             string version = updater.LatestVersion;
+            Serve("3.6.0.0", withOld: false);
+            bool onlyOne = updater.CheckIsUpdateAvailable();
             Serve("3.5.0.0");
 
             Assert.True(newer);
+            Assert.True(onlyOne);
             Assert.Equal("http://127.0.0.1/new.exe", url);
             Assert.Equal("3.6.0.0", version);
             Assert.Equal(new DateTime(2026, 11, 30), updater.UpdateAvailableInfo.ReleaseDate.Value.Date);
@@ -70,7 +73,7 @@ namespace DownloadManagerTest
             }
 
             Assert.Equal("--update --silent --win --partner=default --version=3.6.0.0", File.ReadAllText(arguments).Trim());
-            Assert.False(updater.IsInstallerLaunched);
+            Assert.True(updater.IsInstallerLaunched);
         }
     }
 }

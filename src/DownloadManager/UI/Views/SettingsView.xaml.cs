@@ -24,9 +24,9 @@ namespace DownloadManager.UI.Views
         /// <summary>
         /// Setting controls in LoadSettings fires the Checked and SelectionChanged handlers. While
         /// this is true, SaveSettings returns early, so half-loaded values are not written back.
-        /// The field is static, so it is true only until the first instance finishes constructing.
+        /// Each view keeps its own flag, true until it finishes constructing.
         /// </summary>
-        private static bool _isInstantiating = true;
+        private bool _isInstantiating = true;
         public event EventHandler ExitButtonClicked;
 
         public SettingsView()

@@ -62,9 +62,8 @@ namespace DownloadManager.UI.Core.Services
                 // opening subkey
                 if (masterKey != null)
                 {
-                    // If the value is missing, GetValue returns null and ToString throws; the
-                    // exception is not caught here.
-                    key = masterKey.GetValue(@"MachineID", null).ToString();
+                    // If the value is missing, GetValue returns the empty default.
+                    key = masterKey.GetValue(@"MachineID", string.Empty).ToString();
                 }
             }
 

@@ -42,10 +42,11 @@ namespace DownloadManager.UI.Core.Services
                 // Any exception from these steps is logged and the remaining steps are skipped;
                 // CreateShortcut handles its own errors.
                 CreateShortcut();
-                RunOnStartUp(true);
 
-                // Settings are upgraded last, after RunOnStartUp has saved RunOnStartup.
+                // Settings are upgraded before RunOnStartUp saves RunOnStartup, so the upgrade does
+                // not bring back the previous version's value.
                 UpgradeApplication();
+                RunOnStartUp(true);
             }
             catch (Exception ex)
             {
@@ -111,11 +112,11 @@ namespace DownloadManager.UI.Core.Services
                     if (command)
                     {
                         log.InfoFormat("Setting RunOnStartUp");
-                        // The command is the executable path joined with one space to the minimize
-                        // flag; the path is not quoted, so spaces in it stay bare.
+                        // The command is the quoted executable path joined with one space to the
+                        // minimize flag, so a path with spaces is read as one.
                         key.SetValue(
                             appName,
-                            string.Join(" ", Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\DownloadManager.exe", AppConstant.MinimizeCmd));
+                            string.Join(" ", "\"" + Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\DownloadManager.exe" + "\"", AppConstant.MinimizeCmd));
                     }
                     else
                     {

@@ -237,12 +237,12 @@ namespace DownloadManager.UI.Core.Services
                     {
                         var reqObj = new ComponentsInfoRequest()
                         {
-                            Campaign = partnerInfo.Campaign,
-                            Partner = partnerInfo.Partner,
+                            Campaign = partnerInfo?.Campaign,
+                            Partner = partnerInfo?.Partner,
                             Platform = updateServerInfo.Platform
                         };
                         var updateInfo = client.GetComponentsInfoByProduct("hms", reqObj);
-                        if (updateInfo.Components.Length > 1)
+                        if (updateInfo.Components.Length > 0)
                         {
                             var response = updateInfo.Components[0];
 
@@ -308,6 +308,7 @@ namespace DownloadManager.UI.Core.Services
                     {
                         int success = client.RunProcess(fullPath, sbArgs.ToString());
                         log.InfoFormat("Running process with admin returned {0}", success);
+                        IsInstallerLaunched = true;
                     }
                 }
                 catch (Exception ex)

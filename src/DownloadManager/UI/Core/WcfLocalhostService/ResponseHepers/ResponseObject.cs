@@ -21,7 +21,7 @@ namespace DownloadManager.UI.Core.WcfLocalhostService.ResponseHepers
                     urls = urls
                 };
                 string res = Json.ObjectToJson(template);
-                return res.Replace(@"\\", string.Empty);
+                return res;
             }
             catch
             {
@@ -40,7 +40,7 @@ namespace DownloadManager.UI.Core.WcfLocalhostService.ResponseHepers
                     data = data
                 };
                 string res = Json.ObjectToJson(template);
-                return res.Replace(@"\\", string.Empty);
+                return res;
             }
             catch
             {
@@ -51,7 +51,7 @@ namespace DownloadManager.UI.Core.WcfLocalhostService.ResponseHepers
         public static List<string> GetCustomHomepageList(string url)
         {
             CustomHomepageList res = Json.JsonToObject<CustomHomepageList>(url);
-            return res.list_custom;
+            return res?.list_custom;
         }
 
     }
