@@ -88,6 +88,27 @@ namespace DownloadManagerTest
         }
 
         [Fact]
+        public void NonResumableDownloadItem_CompletesOnceAndNotAfterAFailedRequest()
+        {
+            using (var server = new HttpFileServer { Gate = new ManualResetEvent(false), StallAfter = 1000 })
+            {
+                byte[] content = Content(20000);
+                string path = Path.Combine(TempFolder.Create(), "tool.exe");
+                int completions = 0;
+                var item = new NonResumableDownloadItem(server.Add("tool.exe", content), path);
+                item.CurrentDownloadCompleted += (sender, args) => Interlocked.Increment(ref completions);
+                var failed = new NonResumableDownloadItem(server.BaseUrl + "missing.exe", path + ".missing");
+                server.Gate.Set();
+
+                WaitFor(() => completions > 0 && server.Requests.Count == 2);
+                Thread.Sleep(500);
+                Assert.Equal(1, completions);
+                Assert.Equal(content, File.ReadAllBytes(path));
+                Assert.NotEqual(DownloadStatus.Completed, failed.Status);
+            }
+        }
+
+        [Fact]
         public void PerformDownload_RefusesAMalformedOrMissingAddress()
         {
             using (var server = new HttpFileServer())

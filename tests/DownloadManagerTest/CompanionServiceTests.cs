@@ -34,6 +34,11 @@ namespace DownloadManagerTest
             RecoverDownloadService.Update(item);
             List<IDownloadItem> saved = RecoverDownloadService.RecoverData;
             RecoverDownloadService.Remove(saved[1]);
+            using (new FileStream(AppConstant.DownloadItemFilePath, FileMode.Open, FileAccess.Read, FileShare.Write))
+            {
+                // The list cannot be read while the file is held, so nothing is saved over it.
+                RecoverDownloadService.Add(new ResumableDownloadItem { Url = "http://127.0.0.1/c.zip", FilePath = "/tmp/c.zip" });
+            }
 
             Assert.Equal(2, saved.Count);
             Assert.True(saved[0].Equals(item));
@@ -43,12 +48,15 @@ namespace DownloadManagerTest
         }
 
         [Fact]
-        public void RecoverDownloadService_ReadsAMalformedFileAsAnEmptyList()
+        public void RecoverDownloadService_SkipsAMalformedEntry()
         {
-            Directory.CreateDirectory(AppConstant.RoamingAppDataFolder);
-            File.WriteAllText(AppConstant.DownloadItemFilePath, "[{\"$type\":\"System.String, mscorlib\",\"Url\":\"x\"}]");
+            File.Delete(AppConstant.DownloadItemFilePath);
+            var item = new ResumableDownloadItem { Url = "http://127.0.0.1/a.zip", FilePath = "/tmp/a.zip" };
+            RecoverDownloadService.Add(item);
+            string saved = File.ReadAllText(AppConstant.DownloadItemFilePath);
+            File.WriteAllText(AppConstant.DownloadItemFilePath, "[{\"$type\":\"System.String, mscorlib\",\"Url\":\"x\"}," + saved.Substring(1));
 
-            Assert.Empty(RecoverDownloadService.RecoverData);
+            Assert.True(RecoverDownloadService.RecoverData.Single().Equals(item));
         }
 
         [Fact]

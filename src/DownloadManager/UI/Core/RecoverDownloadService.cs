@@ -156,15 +156,23 @@ namespace DownloadManager.UI.Core
                         // hand against this assembly only, and TypeNameHandling stays off.
                         string typeName = itemObject == null ? null : (string)itemObject["$type"];
                         Type itemType = GetItemType(typeName);
-                        if (itemType == null)
+                        try
                         {
-                            throw new JsonSerializationException($"Unexpected download item type '{typeName}'.");
-                        }
+                            if (itemType == null)
+                            {
+                                throw new JsonSerializationException($"Unexpected download item type '{typeName}'.");
+                            }
 
-                        // The tag is removed before binding because the serializer has
-                        // TypeNameHandling set to None.
-                        itemObject.Remove("$type");
-                        recoverData.Add((IDownloadItem)itemObject.ToObject(itemType, serializer));
+                            // The tag is removed before binding because the serializer has
+                            // TypeNameHandling set to None.
+                            itemObject.Remove("$type");
+                            recoverData.Add((IDownloadItem)itemObject.ToObject(itemType, serializer));
+                        }
+                        catch (Exception ex)
+                        {
+                            // A malformed entry is skipped; the others are kept.
+                            Log.Error(ex.Message, ex);
+                        }
                     }
                 }
                 else
@@ -175,8 +183,7 @@ namespace DownloadManager.UI.Core
             catch (Exception ex)
             {
                 Log.Error(ex.Message, ex);
-                // Any malformed entry drops the whole list; the next Add, Remove or Update then
-                // saves the empty or partial list over the file.
+                // A file that is not a list at all reads as an empty one.
                 recoverData = new List<IDownloadItem>();
             }
 
@@ -219,7 +226,10 @@ namespace DownloadManager.UI.Core
             }
             catch (Exception ex)
             {
+                // A file that cannot be read is not taken as empty, or the next save would
+                // overwrite it with the new item alone.
                 Log.Error(ex.Message, ex);
+                throw;
             }
             return recoverFileContent;
         }

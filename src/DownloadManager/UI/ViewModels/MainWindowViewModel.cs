@@ -62,7 +62,15 @@ namespace DownloadManager.UI.ViewModels
         SkipConsent = Settings.Default.SkipDownloadConsent;
         App.MainWin.ShowWindowTriggered += MainWin_ShowWindowTriggered;
         App.MainWin.Closed += MainWin_ClosedTriggered;
-        InitializeDownloads();
+        try
+        {
+          InitializeDownloads();
+        }
+        catch (Exception ex)
+        {
+          // A list that cannot be restored leaves the window and the requested URL working.
+          Log.Error(ex.Message, ex);
+        }
         InitializeUi(App.FileDownloadUrl);
       }
       catch (Exception ex)
@@ -471,11 +479,13 @@ namespace DownloadManager.UI.ViewModels
       catch (Exception e)
       {
         Log.Error(e.Message, e);
+        throw;
       }
     }
 
     private void GetFileUrlInternalFileName(string url, string filename)
     {
+      WebResponse childResponse = null;
       try
       {
         var uri = new Uri(url);
@@ -483,7 +493,7 @@ namespace DownloadManager.UI.ViewModels
         request.AllowAutoRedirect = true;
         request.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; .NET CLR 1.0.3705;)";
 
-        var childResponse = request.GetResponse();
+        childResponse = request.GetResponse();
 
         var headerContent = childResponse.Headers["content-disposition"];
         var split = headerContent.Split('=');
@@ -503,6 +513,10 @@ namespace DownloadManager.UI.ViewModels
       catch (Exception e)
       {
         Log.Error(e.Message, e);
+      }
+      finally
+      {
+        childResponse?.Close();
       }
     }
 
@@ -559,11 +573,12 @@ namespace DownloadManager.UI.ViewModels
         return;
       }
 
-      GiveUniqueNameToDownloadFile();
       DownloaderService.SaveDownload(PopupUrl);
       try
       {
         GetFileUrlInternalFileName(PopupUrl, PopupFileName);
+        // After the server's file name, so that name too is made unique.
+        GiveUniqueNameToDownloadFile();
 
         CreateDownloadItem(PopupUrl, Path.Combine(PopupFileLocation, PopupFileName));
         HidePopup();
@@ -573,6 +588,10 @@ namespace DownloadManager.UI.ViewModels
         ShowErrorURL();
       }
       catch (DownloadCheckNotSuccessfulException)
+      {
+        ShowErrorURL();
+      }
+      catch (Exception)
       {
         ShowErrorURL();
       }
@@ -612,9 +631,10 @@ namespace DownloadManager.UI.ViewModels
 
     private void GiveUniqueNameToDownloadFile()
     {
-      var itemWithSameUrl = DownloadItemList.SingleOrDefault(a => a.Url == PopupUrl && a.FilePath == Path.Combine(PopupFileLocation, PopupFileName));
+      var itemWithSameUrl = DownloadItemList.FirstOrDefault(a => a.Url == PopupUrl && a.FilePath == Path.Combine(PopupFileLocation, PopupFileName));
 
-      if (itemWithSameUrl != null)
+      // A file already on disk is not overwritten either, whether or not the list holds it.
+      if (itemWithSameUrl != null || File.Exists(Path.Combine(PopupFileLocation, PopupFileName)))
       {
         int copyCounter = 0;
 
@@ -660,8 +680,16 @@ namespace DownloadManager.UI.ViewModels
           DownloadItemList.Add(item);
           if (item.Status != DownloadStatus.Completed && item.Status != DownloadStatus.Paused)
           {
-            var download = DownloaderService.PerformDownload(item.Url, item.FilePath);
-            item.Resume(download);
+            // One download that cannot be resumed does not keep the others from being restored.
+            try
+            {
+              var download = DownloaderService.PerformDownload(item.Url, item.FilePath);
+              item.Resume(download);
+            }
+            catch (Exception ex)
+            {
+              Log.Error(ex.Message, ex);
+            }
           }
         }
       }

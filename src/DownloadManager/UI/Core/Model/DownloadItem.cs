@@ -120,7 +120,7 @@ namespace DownloadManager.UI.Core.Model
 			this.Speed = "Requesting...";
 
 			// Downloaded size
-			this.DownloadedSize = "0.0 MB/s";
+			this.DownloadedSize = "0.0 MB";
 
 			// RemainingTime
 			this.RemainingTime = "???";
@@ -611,13 +611,13 @@ namespace DownloadManager.UI.Core.Model
 			// Stop monitoring
 			this._isMonitoring = false;
 
-			// Monitor for speed
-			this._speedMonitor = new DownloadSpeedMonitor(128);
+			// Monitor for speed: the attached one is detached before a fresh one replaces it
 			this._speedMonitor.DetachAll();
+			this._speedMonitor = new DownloadSpeedMonitor(128);
 
 			// Monitor for progress
-			this._progressMonitor = new DownloadProgressMonitor();
 			this._progressMonitor.DetachAll();
+			this._progressMonitor = new DownloadProgressMonitor();
 
 			// Don't notify that we  have completed our download, since the download is looped again
 			this._download.DownloadCompleted -= this.DownloadCompleted;
@@ -705,9 +705,9 @@ namespace DownloadManager.UI.Core.Model
 				return 0;
 			}
 
-			// Remaining megabytes divided by the current rate. For example, 100 of 300 at 50 gives
-			// 4. The speed field holds KB/s, though, so the units do not match the "Min" label.
-			return (this._sizeInMegaBytes - this._downloadedSizeInMegaBytes) / this._speedInMegaBytesPerSecond;
+			// Remaining megabytes, in kilobytes, divided by the current rate in KB/s, in minutes.
+			// For example, 100 of 300 MB at 1024 KB/s gives 200 / 60, about 3.3.
+			return (this._sizeInMegaBytes - this._downloadedSizeInMegaBytes) * 1024 / this._speedInMegaBytesPerSecond / 60;
 		}
 
 		/// <summary>
@@ -770,7 +770,7 @@ namespace DownloadManager.UI.Core.Model
 
 					// The value comes from ToKiloBytes, so SpeedInMegaBytesPerSecond actually
 					// holds kilobytes per second here. That is why it is formatted as "KB/s"
-					// below.
+					// below, and why GetRemainingTime turns megabytes into kilobytes.
 					this._speedInMegaBytesPerSecond =
 						Helpers.ConversionHelper.ToKiloBytes(this._speedMonitor.GetCurrentBytesPerSecond());
 
@@ -796,11 +796,12 @@ namespace DownloadManager.UI.Core.Model
 
 					// Update
 					this.Size = string.Format("{0} MB", this._sizeInMegaBytes);
-					// This reads the previous completed check: the "MB" value shows only while the
-					// download is below the total. Otherwise the completed description is shown.
+					// This reads the previous completed check: the "MB" value shows while the
+					// download is below the total or the total is still unknown. Otherwise the
+					// completed description is shown.
 					this.DownloadedSize = string.Format(
 						"{0} MB", 
-						this._downloadedSizeInMegaBytes < this._sizeInMegaBytes
+						this._downloadedSizeInMegaBytes < this._sizeInMegaBytes || this._sizeInMegaBytes <= 0
 							? this._downloadedSizeInMegaBytes.ToString(CultureInfo.CurrentCulture)
 							: Helpers.DownloadStatusDescription.GetDescription(DownloadStatus.Completed));
 

@@ -35,11 +35,17 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
 
         /// <summary>
         /// Written by Pause and Stop on the UI thread and read between chunk reads on the worker,
-        /// so an interrupt takes effect only after the current 1024-byte read completes.
+        /// so a Stop takes effect only after the current 1024-byte read completes; Pause also
+        /// aborts the request, so a read blocked on the network returns at once.
         /// </summary>
         private bool _interrupt;
 
         private Thread _threadExecution;
+
+        /// <summary>
+        /// The running request; Pause aborts it so a read blocked on the network returns.
+        /// </summary>
+        private WebRequest _webRequest;
 
         #endregion
 
@@ -76,10 +82,13 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
             // byte zero.
             this.Status = DownloadStatus.Paused;
             this._interrupt = true;
+            this._webRequest?.Abort();
         }
 
         public override void Resume(DowloadeData download)
         {
+            // The paused worker is let finish first, so it no longer holds or writes the file.
+            this._threadExecution?.Join();
             if (File.Exists(this.FilePath))
             {
                 // The server is never asked for a range, so a partial file is deleted rather than
@@ -173,8 +182,8 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
         }
 
         /// <summary>
-        /// The divisor holds the KB/s figure, not MB/s, so the "Min" result is really MB divided by
-        /// KB/s and not minutes.
+        /// The speed holds a KB/s figure, so the remaining megabytes are turned into kilobytes,
+        /// divided by it and given in minutes.
         /// </summary>
         private double GetRemainingTime()
         {
@@ -184,7 +193,7 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
                 return 0;
             }
 
-            return (this.SizeInMegaBytes - this.DownloadedSizeInMegaBytes) / this.SpeedInMegaBytesPerSecond;
+            return (this.SizeInMegaBytes - this.DownloadedSizeInMegaBytes) * 1024 / this.SpeedInMegaBytesPerSecond / 60;
         }
 
         /// <summary>
@@ -194,14 +203,14 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
         {
             this.Status = DownloadStatus.Awaiting;
 
-            // ToMegaBytes is applied twice to the length of an existing file; if no file exists,
-            // the size is 0 and the display shows "???".
+            // The length of an existing file, in MB; if no file exists, the size is 0 and the
+            // display shows "???".
             this.SizeInMegaBytes = ConversionHelper.ToMegaBytes(
                 File.Exists(
-                    this.FilePath) ? ConversionHelper.ToMegaBytes(new FileInfo(this.FilePath).Length) : 0);
+                    this.FilePath) ? new FileInfo(this.FilePath).Length : 0);
             this.Size = this.SizeInMegaBytes > 0 ? $"{this.SizeInMegaBytes} MB" : "???";
             this.Speed = "Requesting...";
-            this.DownloadedSize = "0.0 MB/s";
+            this.DownloadedSize = "0.0 MB";
             this.RemainingTime = "???";
             this.RemainingTimeProgress = 0;
             this.Added = DateTime.Now.ToShortDateString();
@@ -217,6 +226,7 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
         /// </summary>
         private void StartMonitoring()
         {
+            WebResponse response = null;
             try
             {
                 if (File.Exists(this.FilePath))
@@ -224,12 +234,12 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
                     File.Delete(this.FilePath);
                 }
 
-                WebRequest webRequest = WebRequest.Create(this.Url);
+                WebRequest webRequest = this._webRequest = WebRequest.Create(this.Url);
                 ((HttpWebRequest)webRequest).AllowAutoRedirect = true;
                 ((HttpWebRequest)webRequest).UserAgent =
                     "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; .NET CLR 1.0.3705;)";
 
-                WebResponse response = webRequest.GetResponse();
+                response = webRequest.GetResponse();
                 Stream stream = response.GetResponseStream();
                 if (stream == null)
                 {
@@ -244,11 +254,11 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
                     this.Status = DownloadStatus.Running;
 
                     int num;
-                    int totalReadBytes = 0;
+                    long totalReadBytes = 0;
                     // ContentLength is -1 when the server sends none, so SizeInMegaBytes becomes
                     // negative; the completion check and the progress bar then stay inactive until
                     // the stream ends.
-                    int responseContentLength = (int)response.ContentLength;
+                    long responseContentLength = response.ContentLength;
 
                     this.SizeInMegaBytes =
                         ConversionHelper.ToMegaBytes(Convert.ToDouble(responseContentLength));
@@ -258,8 +268,8 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
                         // If interrupted, break downloading.
                         if (this._interrupt)
                         {
-                            // Returning here still runs the finally block, but _interrupt is true
-                            // there, so Pause and Stop never raise completion.
+                            // Returning here skips the completion below, so Pause and Stop never
+                            // raise it.
                             return;
                         }
 
@@ -276,9 +286,10 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
                                                                 ConversionHelper.ToMegaBytes(Convert.ToDouble(totalReadBytes));
                         this.SpeedInMegaBytesPerSecond = this.GetDownloadSpeed(this.DownloadedSizeInMegaBytes);
 
-                        // Stops once the advertised size is reached; if the size is zero or
-                        // unknown, the loop runs until Read returns 0.
-                        if (this.DownloadedSizeInMegaBytes >= this.SizeInMegaBytes && this.SizeInMegaBytes > 0)
+                        // Stops once the advertised size is reached, counted in bytes since the
+                        // megabytes are rounded; if the size is zero or unknown, the loop runs
+                        // until Read returns 0.
+                        if (totalReadBytes >= responseContentLength && responseContentLength > 0)
                         {
                             this.Status = DownloadStatus.Completed;
 
@@ -295,16 +306,19 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
                         this.Size = $"{this.SizeInMegaBytes:N2} MB";
 
                         this.DownloadedSize =
-                            $@"{(this.DownloadedSizeInMegaBytes < this.SizeInMegaBytes ? this.DownloadedSizeInMegaBytes.ToString(System.Threading.Thread.CurrentThread.CurrentCulture) : DownloadStatusDescription.GetDescription(DownloadStatus.Completed))} MB";
+                            $@"{(this.DownloadedSizeInMegaBytes < this.SizeInMegaBytes || this.SizeInMegaBytes <= 0 ? this.DownloadedSizeInMegaBytes.ToString(System.Threading.Thread.CurrentThread.CurrentCulture) : DownloadStatusDescription.GetDescription(DownloadStatus.Completed))} MB";
 
                         this.Speed = $"{this.SpeedInMegaBytesPerSecond:N0} KB/s";
                         this.RemainingTime = $"{this.GetRemainingTime()} Min";
                         this.RemainingTimeProgress = this.GetProgressCount();
 
                     } while (num != 0);
-                    // Completion is raised here and again in the finally block, so a normal finish
-                    // fires CurrentDownloadCompleted twice.
-                    this.DownloadCompleted(new DownloadEventArgs { Download = null });
+                    // Completion is raised only here: when the advertised size was reached, or at
+                    // the end of a stream of unknown size. A stream that ends early is not complete.
+                    if (this.Status == DownloadStatus.Completed || responseContentLength <= 0)
+                    {
+                        this.DownloadCompleted(new DownloadEventArgs { Download = null });
+                    }
                 }
             }
             catch (Exception ex)
@@ -313,11 +327,11 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
             }
             finally
             {
-                // Runs after errors as well, so a failed request or a lost connection is reported
-                // as completed unless it was paused or stopped.
-                if (!this._interrupt)
+                // A failed request or a lost connection is not reported as completed; the
+                // response, and with it the connection, is released in every case.
+                if (response != null)
                 {
-                    this.DownloadCompleted(new DownloadEventArgs { Download = null });
+                    response.Close();
                 }
             }
         }

@@ -91,10 +91,10 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
 
             this.SizeInMegaBytes = ConversionHelper.ToMegaBytes(
                 File.Exists(
-                    this.FilePath) ? ConversionHelper.ToMegaBytes(new FileInfo(this.FilePath).Length) : 0);
+                    this.FilePath) ? new FileInfo(this.FilePath).Length : 0);
             this.Size = this.SizeInMegaBytes > 0 ? $"{this.SizeInMegaBytes} MB" : "???";
             this.Speed = "Requesting...";
-            this.DownloadedSize = "0.0 MB/s";
+            this.DownloadedSize = "0.0 MB";
             this.RemainingTime = "???";
             this.RemainingTimeProgress = 0;
             this.Added = DateTime.Now.ToShortDateString();
@@ -194,13 +194,12 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
         {
             this._isMonitoring = false;
 
-            // These are fresh instances, so DetachAll runs on monitors with nothing attached; the
-            // previous monitors stay attached to the old download.
-            this._speedMonitor = new DownloadSpeedMonitor(128);
+            // The attached monitors are detached from the download before fresh ones replace them.
             this._speedMonitor.DetachAll();
+            this._speedMonitor = new DownloadSpeedMonitor(128);
 
-            this._progressMonitor = new DownloadProgressMonitor();
             this._progressMonitor.DetachAll();
+            this._progressMonitor = new DownloadProgressMonitor();
 
             this._download.DownloadCompleted -= this.DownloadCompleted;
             this._download.DownloadStarted -= this.DownloadStarted;
@@ -265,7 +264,9 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
                 return 0;
             }
 
-            return (this.SizeInMegaBytes - this.DownloadedSizeInMegaBytes) / this.SpeedInMegaBytesPerSecond;
+            // The speed holds KB/s, so the remaining megabytes are turned into kilobytes and the
+            // seconds into minutes.
+            return (this.SizeInMegaBytes - this.DownloadedSizeInMegaBytes) * 1024 / this.SpeedInMegaBytesPerSecond / 60;
         }
 
         [SuppressMessage(
@@ -287,8 +288,8 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
                     // earlier run counts as already downloaded.
                     this.DownloadedSizeInMegaBytes =
                         File.Exists(this.FilePath) ? ConversionHelper.ToMegaBytes(new FileInfo(this.FilePath).Length) : ConversionHelper.ToMegaBytes(this._progressMonitor.GetCurrentProgressInBytes(this._download));
-                    // ToKiloBytes turns the rate into KB/s, yet the field name says MB, and
-                    // GetRemainingTime divides MB by this value.
+                    // ToKiloBytes turns the rate into KB/s, yet the field name says MB;
+                    // GetRemainingTime converts the megabytes to match.
                     this.SpeedInMegaBytesPerSecond =
                         ConversionHelper.ToKiloBytes(this._speedMonitor.GetCurrentBytesPerSecond());
 
@@ -308,7 +309,7 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
                     }
 
                     this.Size = $"{this.SizeInMegaBytes} MB";
-                    this.DownloadedSize = $@"{(this.DownloadedSizeInMegaBytes < this.SizeInMegaBytes ? this.DownloadedSizeInMegaBytes.ToString(System.Threading.Thread.CurrentThread.CurrentCulture) : DownloadStatusDescription.GetDescription(DownloadStatus.Completed))} MB";
+                    this.DownloadedSize = $@"{(this.DownloadedSizeInMegaBytes < this.SizeInMegaBytes || this.SizeInMegaBytes <= 0 ? this.DownloadedSizeInMegaBytes.ToString(System.Threading.Thread.CurrentThread.CurrentCulture) : DownloadStatusDescription.GetDescription(DownloadStatus.Completed))} MB";
                     this.Speed = $"{this.SpeedInMegaBytesPerSecond} KB/s";
                     this.RemainingTime = $"{this.GetRemainingTime()} Min";
                     this.RemainingTimeProgress = this.GetProgressCount();
