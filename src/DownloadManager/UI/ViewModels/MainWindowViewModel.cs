@@ -631,10 +631,9 @@ namespace DownloadManager.UI.ViewModels
 
     private void GiveUniqueNameToDownloadFile()
     {
-      var itemWithSameUrl = DownloadItemList.FirstOrDefault(a => a.Url == PopupUrl && a.FilePath == Path.Combine(PopupFileLocation, PopupFileName));
-
-      // A file already on disk is not overwritten either, whether or not the list holds it.
-      if (itemWithSameUrl != null || File.Exists(Path.Combine(PopupFileLocation, PopupFileName)))
+      // Any file already on disk gets a new name, whether or not the list holds it; the loop
+      // below renames only while the name is taken on disk, so that is the one test needed.
+      if (File.Exists(Path.Combine(PopupFileLocation, PopupFileName)))
       {
         int copyCounter = 0;
 
