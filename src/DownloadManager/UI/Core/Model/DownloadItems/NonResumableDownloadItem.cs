@@ -6,7 +6,7 @@ using System.Threading;
 using Toqe.Downloader.Business.Contract.Events;
 using DownloadManager.UI.Core.Helpers;
 using Newtonsoft.Json;
-using DowloadeData = Toqe.Downloader.Business.Contract.IDownload;
+using Toqe.Downloader.Business.Contract;
 
 
 
@@ -85,7 +85,7 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
             this._webRequest?.Abort();
         }
 
-        public override void Resume(DowloadeData download)
+        public override void Resume(IDownload download)
         {
             // The paused worker is let finish first, so it no longer holds or writes the file.
             this._threadExecution?.Join();

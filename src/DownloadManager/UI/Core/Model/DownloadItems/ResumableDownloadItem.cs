@@ -6,7 +6,7 @@ using Toqe.Downloader.Business.Contract.Events;
 using DownloadManager.UI.Core.Helpers;
 using Newtonsoft.Json;
 using Toqe.Downloader.Business.Observer;
-using DowloadeData = Toqe.Downloader.Business.Contract.IDownload;
+using Toqe.Downloader.Business.Contract;
 
 // <summary>
 //   The resumable download item.
@@ -44,7 +44,7 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
         /// <summary>
         /// The _download.
         /// </summary>
-        private DowloadeData _download;
+        private IDownload _download;
 
         /// <summary>
         /// The _progress monitor.
@@ -80,7 +80,7 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
         /// <param name="download">
         /// The download.
         /// </param>
-        public ResumableDownloadItem(string url, string filePath, DowloadeData download)
+        public ResumableDownloadItem(string url, string filePath, IDownload download)
         {
             // Unlike the parameterless constructor, this one starts the download at once through
             // AttachDownload.
@@ -126,7 +126,7 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
             RecoverDownloadService.Update(this);
         }
 
-        public override void Resume(DowloadeData download)
+        public override void Resume(IDownload download)
         {
             this._isMonitoring = true;
             // Attach without starting, so the status below is set before Start can raise
@@ -166,7 +166,7 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
 
         #region Methods
 
-        private void AttachDownload(DowloadeData download, bool autoStartDownload = true)
+        private void AttachDownload(IDownload download, bool autoStartDownload = true)
         {
             // 128 is passed to DownloadSpeedMonitor as its constructor argument;
             // GetCurrentBytesPerSecond is based on this monitor.
