@@ -633,8 +633,8 @@ namespace DownloadManager
                     break;
                 }
 
-                MessageBoxResult paraisInvalide = MessageBoxResult.No;
-                while (paraisInvalide == MessageBoxResult.No)
+                MessageBoxResult msgBoxResult = MessageBoxResult.No;
+                while (msgBoxResult == MessageBoxResult.No)
                 {
                     this.FolderBrowserDialogOpener();
                     if (!string.IsNullOrEmpty(this.m_backgroundWorker.NouveauCheminDossier))
@@ -645,13 +645,13 @@ namespace DownloadManager
                     try
                     {
                         this.m_backgroundWorker.DriveInfos = new DriveInfo(this.m_backgroundWorker.DebutPathDossierDecompresse);
-                        paraisInvalide = MessageBoxResult.Yes;
+                        msgBoxResult = MessageBoxResult.Yes;
                         invalide = false;
                     }
                     catch (ArgumentException)
                     {
                         invalide = true;
-                        paraisInvalide = MessageBox.Show(Util.Traduction("DisqueReseau"), Util.Traduction("Attention"), MessageBoxButton.YesNo);
+                        msgBoxResult = MessageBox.Show(Util.Traduction("DisqueReseau"), Util.Traduction("Attention"), MessageBoxButton.YesNo);
                     }
                 }
             }

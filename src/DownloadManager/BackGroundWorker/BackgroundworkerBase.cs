@@ -366,9 +366,9 @@ namespace DownloadManager.BackGroundWorker {
                     cryptoAlgorithm.Key = m_key;
                     cryptoAlgorithm.IV = m_vector;
 
-                    byte[] key = Convert.FromBase64String(a_string);
+                    byte[] encrypted = Convert.FromBase64String(a_string);
 
-                    return System.Text.Encoding.UTF8.GetString(cryptoAlgorithm.CreateDecryptor().TransformFinalBlock(key, 0, key.Length));
+                    return System.Text.Encoding.UTF8.GetString(cryptoAlgorithm.CreateDecryptor().TransformFinalBlock(encrypted, 0, encrypted.Length));
                 } catch // If the Try fails, the string was tampered and/or doesn't exist/isn't valid/was encrypted to another credential.
                   {
                     return null;

@@ -211,7 +211,7 @@ namespace DownloadManager.UI
         {
             engineStartTimer = new System.Timers.Timer(TimeSpan.FromSeconds(5).TotalMilliseconds);
             engineStartTimer.AutoReset = false;
-            engineStartTimer.Elapsed += Controller_RedirectorStartCompleted;
+            engineStartTimer.Elapsed += EngineStartTimer_Elapsed;
             engineStartTimer.Start();
         }
 
@@ -255,7 +255,7 @@ namespace DownloadManager.UI
 
         public static bool StartMinimized { get; set; }
 
-        private void Controller_RedirectorStartCompleted(Object sender, EventArgs e)
+        private void EngineStartTimer_Elapsed(Object sender, EventArgs e)
         {
  
             try
@@ -369,8 +369,8 @@ namespace DownloadManager.UI
         {
             try
             {
-                Uri tcpUri = new Uri("http://localhost:9009/downloadmanager");
-                ServiceHost host = new ServiceHost(typeof(LocalyHostedService), tcpUri);
+                Uri serviceUri = new Uri("http://localhost:9009/downloadmanager");
+                ServiceHost host = new ServiceHost(typeof(LocalyHostedService), serviceUri);
                 var binding = new WebHttpBinding();
 
                 host.AddServiceEndpoint(typeof(ILocalyHostedService), binding, String.Empty).Behaviors.Add(new WebHttpBehavior());

@@ -61,9 +61,8 @@ namespace Torritix.Services.SupportAssist.DownloadManager
 
                 int Count = 1;
                 var percentageCalculator = ((double)100 / Convert.ToDouble(lSegmentsInfo.Count));
-                foreach (Segment var in lSegmentsInfo)
+                foreach (Segment currentSegment in lSegmentsInfo)
                 {
-                    Segment currentSegment = var;
                     Log.Debug("Segment :: " + Convert.ToString(Count));
                     if (IsStopRequested)
                     {

@@ -253,7 +253,7 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
                     // Update Status to Running
                     this.Status = DownloadStatus.Running;
 
-                    int num;
+                    int bytesRead;
                     long totalReadBytes = 0;
                     // ContentLength is -1 when the server sends none, so SizeInMegaBytes becomes
                     // negative; the completion check and the progress bar then stay inactive until
@@ -273,10 +273,10 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
                             return;
                         }
 
-                        num = stream.Read(buffer, 0, buffer.Length);
+                        bytesRead = stream.Read(buffer, 0, buffer.Length);
 
-                        fileStream.Write(buffer, 0, num);
-                        totalReadBytes = totalReadBytes + num;
+                        fileStream.Write(buffer, 0, bytesRead);
+                        totalReadBytes = totalReadBytes + bytesRead;
 
                         // The on-disk length is preferred over the byte counter; both should
                         // match, since each chunk is written before it is measured.
@@ -312,7 +312,7 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
                         this.RemainingTime = $"{this.GetRemainingTime()} Min";
                         this.RemainingTimeProgress = this.GetProgressCount();
 
-                    } while (num != 0);
+                    } while (bytesRead != 0);
                     // Completion is raised only here: when the advertised size was reached, or at
                     // the end of a stream of unknown size. A stream that ends early is not complete.
                     if (this.Status == DownloadStatus.Completed || responseContentLength <= 0)
