@@ -109,8 +109,7 @@ namespace DownloadManager
         private bool DownloadFile(string strSourceFile, string strDestFile,bool bWebFile, ref WebClient downloadClient, Token token, ref string strError)
         {
             strError = "";
-            IWebProxy webProxy = null;
-            webProxy = Proxy.WebProxy;
+            IWebProxy webProxy = Proxy.WebProxy;
             currentFileName = Path.GetFileName(strSourceFile);
             // Declare streams
             Stream streamSource = null;

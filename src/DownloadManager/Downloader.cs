@@ -143,7 +143,6 @@ namespace DownloadManager
             if (String.IsNullOrEmpty(token.DestinationPath)) 
                 throw new ArgumentNullException("Destination Path");
 
-            String strSource = token.SourcePath; 
             string strDestination = string.Empty;
             bool bReplaceDestination = false;
             string strOnlyFileName = string.Empty;
@@ -188,11 +187,10 @@ namespace DownloadManager
                 return token;
             }
 
-            DownloadBase download = null;
             // The token keeps the resolved file path, so on a retry it ends with the file name and
             // is not combined a second time.
             token.DestinationPath = strDestination;
-            download = DownloadFactory.Create(protocol, this.m_iSecurity);
+            DownloadBase download = DownloadFactory.Create(protocol, this.m_iSecurity);
             if (download == null)
             {
                 token.Result = Result.Failure;
@@ -332,8 +330,7 @@ namespace DownloadManager
         /// </summary>
         private void DownloadFileAsyncHelper(Token token)
         {
-            ProtocolPolicy policy = null;
-            policy = token.ProtocolPolicy;
+            ProtocolPolicy policy = token.ProtocolPolicy;
             // Specifies that the token has gone through all the protocols 
             List<Protocol> lstProtocolAttempts = new List<Protocol>();
             try
@@ -434,9 +431,7 @@ namespace DownloadManager
         /// <returns>Token Object</returns>
         public Token DownloadFile(string strSourceFile, string strDestinationFile)
         {
-            Token token = null;
-            token = DownloadFileHelper(strSourceFile, strDestinationFile, this.m_objProtocolPolicy);
-            return token;
+            return DownloadFileHelper(strSourceFile, strDestinationFile, this.m_objProtocolPolicy);
         }
         /// <summary>
         /// Copies a source file to a destination file using the specified protocol and default retrycount.
@@ -448,10 +443,8 @@ namespace DownloadManager
         /// <returns>Token Object</returns>
         public Token DownloadFile(string strSourceFile, string strDestinationFile, Protocol protocol)
         {
-            Token token = null;
             ProtocolPolicy policy = new ProtocolPolicy(protocol, Defaults.DEFAULT_RETRY_COUNT);
-            token = DownloadFileHelper(strSourceFile, strDestinationFile, policy);
-            return token;
+            return DownloadFileHelper(strSourceFile, strDestinationFile, policy);
         }
         /// <summary>
         /// Asynchronously copies a source file to a destination file using the default protocol. The function returns

@@ -23,9 +23,9 @@ namespace DownloadManager
             m_lstProtocols = new List<Protocol>();
             // The default policy lists every Protocol value in declaration order, which is also
             // the order in which they are tried.
-            foreach (int protocol in Enum.GetValues(typeof(Protocol)))
+            foreach (Protocol protocol in Enum.GetValues(typeof(Protocol)))
             {
-                m_lstProtocols.Add((Protocol)protocol);
+                m_lstProtocols.Add(protocol);
             }
             m_iRetryCount = Defaults.DEFAULT_RETRY_COUNT;
             // The delay is stored in milliseconds, but the Delay property reads and writes whole
@@ -56,9 +56,9 @@ namespace DownloadManager
             }
             else
             {
-                foreach (int protocol in Enum.GetValues(typeof(Protocol)))
+                foreach (Protocol protocol in Enum.GetValues(typeof(Protocol)))
                 {
-                    m_lstProtocols.Add((Protocol)protocol);
+                    m_lstProtocols.Add(protocol);
                 }
             }
             // A retry count of zero or less falls back to the default of 7 here only.

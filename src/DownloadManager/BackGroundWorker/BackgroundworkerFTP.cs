@@ -207,7 +207,7 @@ namespace DownloadManager.BackGroundWorker {
             ftpwebrequest.Credentials = new NetworkCredential(UsernameChoisit, Decrypt(PasswordChoisit));
 
             FtpWebResponse response = (ftpwebrequest.GetResponse() as FtpWebResponse);
-            TailleFichierServeur = (Int64)response.ContentLength;
+            TailleFichierServeur = response.ContentLength;
             response.Close();
 
             return TailleFichierServeur;

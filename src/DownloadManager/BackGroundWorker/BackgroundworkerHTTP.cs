@@ -206,7 +206,7 @@ namespace DownloadManager.BackGroundWorker {
             request.Credentials = new NetworkCredential(UsernameChoisit, Decrypt(PasswordChoisit));
 
             HttpWebResponse response = (request.GetResponse() as HttpWebResponse);
-            TailleFichierServeur = (Int64)response.ContentLength;
+            TailleFichierServeur = response.ContentLength;
             response.Close();
 
             return TailleFichierServeur;

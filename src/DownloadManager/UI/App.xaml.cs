@@ -63,7 +63,7 @@ namespace DownloadManager.UI
 
             try { 
             log4net.Config.XmlConfigurator.Configure();
-            commandLineArgs=Environment.GetCommandLineArgs().OfType<string>().ToList();
+            commandLineArgs=Environment.GetCommandLineArgs().ToList();
             cmdArgs = new CmdLineArgs(Environment.GetCommandLineArgs());
             ProcessCommandLineArgs();
 

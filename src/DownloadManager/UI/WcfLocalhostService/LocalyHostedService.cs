@@ -23,10 +23,7 @@ namespace DownloadManager.UI.WcfLocalhostService
         /// <returns></returns>
         public string CheckMurls(string urlHash)
         {
-            string JSResponse = string.Empty;
-            
-                JSResponse = TriggerDownload(urlHash);
-            return JSResponse;
+            return TriggerDownload(urlHash);
         }
 
         

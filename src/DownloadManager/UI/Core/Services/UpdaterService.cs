@@ -97,7 +97,7 @@ namespace DownloadManager.UI.Core.Services
             log.Info("Check for update 72h timer elapsed.");
             try
             {
-                _checkForSoftwareUpdateTimer.Interval = (int)AppConstant.SoftwareUpdateInterval.TotalMilliseconds;
+                _checkForSoftwareUpdateTimer.Interval = AppConstant.SoftwareUpdateInterval.TotalMilliseconds;
                 _checkForSoftwareUpdateTimer.Start();
                 CheckForUpdatesOnUiThread();
             }
@@ -257,7 +257,6 @@ namespace DownloadManager.UI.Core.Services
                             {
                                 Version latestVersion = new Version(response.Version);
                                 Version currentVersion = ApplicationService.GetCurrentVersion(Assembly.GetExecutingAssembly());
-                                currentVersion.CompareTo(latestVersion);
                                 isUpdateNewAvailable = currentVersion.CompareTo(latestVersion) == -1;
 
                                 DownloadURL = response.DownloadUrl;

@@ -261,7 +261,7 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
                     long responseContentLength = response.ContentLength;
 
                     this.SizeInMegaBytes =
-                        ConversionHelper.ToMegaBytes(Convert.ToDouble(responseContentLength));
+                        ConversionHelper.ToMegaBytes(responseContentLength);
 
                     do
                     {
@@ -282,8 +282,8 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
                         // match, since each chunk is written before it is measured.
                         this.DownloadedSizeInMegaBytes = File.Exists(
                             this.FilePath) ?
-                                                            ConversionHelper.ToMegaBytes(Convert.ToDouble(new FileInfo(this.FilePath).Length)) :
-                                                                ConversionHelper.ToMegaBytes(Convert.ToDouble(totalReadBytes));
+                                                            ConversionHelper.ToMegaBytes(new FileInfo(this.FilePath).Length) :
+                                                                ConversionHelper.ToMegaBytes(totalReadBytes);
                         this.SpeedInMegaBytesPerSecond = this.GetDownloadSpeed(this.DownloadedSizeInMegaBytes);
 
                         // Stops once the advertised size is reached, counted in bytes since the
@@ -297,7 +297,7 @@ namespace DownloadManager.UI.Core.Model.DownloadItems
                             {
                                 this.Size = string.Format(
                                     "{0:N2} MB",
-                                    ConversionHelper.ToMegaBytes(Convert.ToDouble(new FileInfo(this.FilePath).Length)));
+                                    ConversionHelper.ToMegaBytes(new FileInfo(this.FilePath).Length));
                             }
 
                             break;
