@@ -800,7 +800,7 @@ namespace DownloadManager
                 return;
             }
 
-            if (!e.Cancel && Util.EtatCourant != 0 && !this.m_backgroundWorker.ErreurTelechargement)
+            if (!e.Cancel && Util.EtatCourant != Etat.ApplicationDemarree && !this.m_backgroundWorker.ErreurTelechargement)
             {
                 MessageBoxResult result = MessageBox.Show(Util.Traduction("ConfirmeDelete"), Util.Traduction("Attention"), MessageBoxButton.YesNo);
 

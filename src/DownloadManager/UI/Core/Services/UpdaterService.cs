@@ -201,9 +201,9 @@ namespace DownloadManager.UI.Core.Services
                 log.Info("Last check fpr udpate times :" + lastTime);
                 DateTime lastTimestamp = new DateTime(lastTime.Ticks);
                 log.Info("Last report time :" + lastTimestamp);
-                isRequired = (DateTime.Now - lastTimestamp) > TimeSpan.FromHours(72);
+                isRequired = (DateTime.Now - lastTimestamp) > AppConstant.SoftwareUpdateInterval;
                 log.Info("Is due to check for update :" + isRequired);
-                log.Debug("SW is due for update, time span : " + (DateTime.Now - lastTimestamp > TimeSpan.FromHours(72)));
+                log.Debug("SW is due for update, time span : " + (DateTime.Now - lastTimestamp > AppConstant.SoftwareUpdateInterval));
             }
             catch (Exception ex)
             {
