@@ -477,7 +477,6 @@ namespace DownloadManager.UI.Core.Model
 				// File is downloaded completely
 				this.Status = DownloadStatus.Completed;
 
-				// Fix at #223
 				if (File.Exists(this.FilePath))
 				{
 					this.Size = string.Format(
@@ -589,7 +588,6 @@ namespace DownloadManager.UI.Core.Model
 			// Make sure the download notifies we have started our download
 			this._download.DownloadStarted += this.DownloadStarted;
 
-			// Fix at #211
 			if (autoStartDownload)
 			{
 				// Start the download automatically
@@ -652,7 +650,7 @@ namespace DownloadManager.UI.Core.Model
 			this.Status = DownloadStatus.Completed;
 
 			// No longer need to monitor the file if it is running
-			this.DettachDownload(); // #113
+			this.DettachDownload();
 
 			// Inform that the download is completed
 			if (this.CurrentDownloadCompleted != null)
@@ -681,7 +679,6 @@ namespace DownloadManager.UI.Core.Model
 		/// </returns>
 		private int GetProgressCount()
 		{
-			// Fix a #147
 			if (this._sizeInMegaBytes == 0)
 			{
 				return 0;
@@ -778,7 +775,6 @@ namespace DownloadManager.UI.Core.Model
 					// never treated as completed.
 					if (this._downloadedSizeInMegaBytes >= this._sizeInMegaBytes && this._sizeInMegaBytes > 0)
 					{
-						// Fix at #146
 						this.Status = DownloadStatus.Completed;
 
 						if (File.Exists(this.FilePath))
@@ -805,12 +801,10 @@ namespace DownloadManager.UI.Core.Model
 							? this._downloadedSizeInMegaBytes.ToString(CultureInfo.CurrentCulture)
 							: Helpers.DownloadStatusDescription.GetDescription(DownloadStatus.Completed));
 
-					// Fix at #242
 					this.Speed = string.Format(
 						"{0} KB/s", 
 						this._speedInMegaBytesPerSecond);
 
-					// Fix at #242
 					this.RemainingTime = string.Format(
 						"{0} Min", 
 						this.GetRemainingTime());
