@@ -18,7 +18,6 @@ using DownloadManager.UI.Core.Helpers;
 using DownloadManager.UI.Core.Services;
 using DownloadManager.UI.Core.Constant;
 using System.Reflection;
-using System.CodeDom.Compiler;
 
 namespace DownloadManager.UI
 {
@@ -57,7 +56,6 @@ namespace DownloadManager.UI
         public static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
 
         [STAThreadAttribute()]
-        [GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
         public static void Main()
         {
 
