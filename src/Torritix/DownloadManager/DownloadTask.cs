@@ -102,7 +102,7 @@ namespace Torritix.DownloadManager
             _isCancelRequested = false;
             LogEntry logEntry = null;
             var message = string.Empty;
-            var failedComponents = new List<Protocol>();
+            var failedProtocols = new List<Protocol>();
             var messages = new Dictionary<Protocol, string>();
             foreach (var protocol in _protocolPolicy.Protocols)
             {
@@ -146,7 +146,7 @@ namespace Torritix.DownloadManager
                 //Try all specified protocols in order
                 foreach (var protocol in _protocolPolicy.Protocols)
                 {
-                    if (!failedComponents.Contains(protocol))
+                    if (!failedProtocols.Contains(protocol))
                     {
                         //Log the download attempt
                         logEntry = new LogEntry();
@@ -204,7 +204,7 @@ namespace Torritix.DownloadManager
                         //remove from retires
                         if (token.Result == Result.Failure)
                         {
-                            failedComponents.Add(protocol);
+                            failedProtocols.Add(protocol);
                             messages[protocol] = token.Message;
                         }
 
